@@ -457,7 +457,7 @@ namespace JalteRo
                 if (rows == null) return;
 
                 // Dark modules on a white background for contrast.
-                FrameworkElement code = MicroQrCodeRenderer.Render(rows, _textPrimary, Brushes.White, 2.5);
+                FrameworkElement code = MicroQrCodeRenderer.Render(rows, Brushes.Black, Brushes.White, 2.5);
 
                 var hint = new TextBlock
                 {

@@ -40,7 +40,7 @@ namespace JalteRo
 
                 AppendLog("INIT", "Local system scan initialized (WMI timeout 3.5 s per query)");
 
-                Task<HardwareReport> scanTask = Task.Run(() => HardwareInspector.Scan(ReportProgress, AppendLog));
+                Task<HardwareReport> scanTask = Task.Run(() => RunDeepHardwareScan());
                 // Races the scan against the watchdog delay. On timeout the scan task is not
                 // cancelled; it keeps running in the background and its result is simply ignored.
                 Task completed = await Task.WhenAny(scanTask, Task.Delay(_scanWatchdog));

@@ -10,6 +10,114 @@ namespace JalteRo
 {
     public partial class MainWindow
     {
+        // One dark palette. The five status colours are the same RGB that the builders use for
+        // their translucent twins (alpha 20 to 70), so the brushes and the tints must move together.
+        private readonly SolidColorBrush _colorOk = new SolidColorBrush(Color.FromRgb(63, 185, 80));
+        private readonly SolidColorBrush _colorWarn = new SolidColorBrush(Color.FromRgb(210, 153, 34));
+        private readonly SolidColorBrush _colorDegraded = new SolidColorBrush(Color.FromRgb(219, 109, 40));
+        private readonly SolidColorBrush _colorCritical = new SolidColorBrush(Color.FromRgb(248, 81, 73));
+        private readonly SolidColorBrush _accent = new SolidColorBrush(Color.FromRgb(88, 166, 255));
+        private readonly SolidColorBrush _bgCard = new SolidColorBrush(Color.FromRgb(22, 27, 34));
+        private readonly SolidColorBrush _bgSubtle = new SolidColorBrush(Color.FromRgb(33, 38, 45));
+        private readonly SolidColorBrush _bgSubtleHover = new SolidColorBrush(Color.FromRgb(48, 54, 61));
+        private readonly SolidColorBrush _borderLine = new SolidColorBrush(Color.FromRgb(48, 54, 61));
+        private readonly SolidColorBrush _textPrimary = new SolidColorBrush(Color.FromRgb(230, 237, 243));
+        private readonly SolidColorBrush _textSecondary = new SolidColorBrush(Color.FromRgb(139, 148, 158));
+        private readonly SolidColorBrush _textMuted = new SolidColorBrush(Color.FromRgb(110, 118, 129));
+        private readonly SolidColorBrush _accentBtn = new SolidColorBrush(Color.FromRgb(31, 111, 235));
+        private readonly SolidColorBrush _accentBtnHover = new SolidColorBrush(Color.FromRgb(56, 139, 253));
+
+        // Header tabs and the four views that share the scan area.
+        private Border _btnTabScanBorder;
+        private TextBlock _btnTabScanText;
+        private Border _btnTabPrivacyBorder;
+        private TextBlock _btnTabPrivacyText;
+        private Grid _viewIdle;
+        private Grid _viewScanning;
+        private Grid _viewResults;
+        private Grid _viewPrivacy;
+
+        // Scanning view: progress and the live log.
+        private TextBlock _scanStatusText;
+        private ProgressBar _scanProgressBar;
+        private TextBlock _scanPctText;
+        private TextBox _logTerminal;
+
+        // Results view handles, written by PopulateResults.
+        private Border _alertCard;
+        private Border _alertIconBox;
+        private TextBlock _alertIconText;
+        private TextBlock _alertHeading;
+        private TextBlock _alertDesc;
+        private Border _scoreBadge;
+        private TextBlock _scoreBadgeText;
+        private Border _sysInfoCard;
+        private TextBlock _sysInfoText;
+        private TextBlock _osInfoText;
+        private TextBlock _cpuTitle;
+        private TextBlock _cpuSub;
+        private TextBlock _gpuTitle;
+        private TextBlock _gpuSub;
+        private TextBlock _ramTitle;
+        private TextBlock _ramSub;
+        private TextBlock _storageTitle;
+        private TextBlock _storageSub;
+        private StackPanel _disksContainer;
+        private StackPanel _eventMetricsPanel;
+        private StackPanel _proofContainer;
+        private StackPanel _qrContainer;
+        private Border _btnMemTest;
+        private TextBlock _btnMemTestText;
+        private Border _btnCopyReport;
+        private Path _btnCopyIcon;
+        private TextBlock _btnCopyText;
+        private TextBox _rawPayloadPreview;
+
+        // Scan and copy state.
+        private HardwareReport _latestReport;
+        private bool _isScanning;
+        private bool _isCopiedState;
+        private System.Windows.Threading.DispatcherTimer _copyResetTimer;
+
+        public MainWindow()
+        {
+            Title = "JalteRo Hardware Diagnosis";
+            Width = 620;
+            Height = 860;
+            MinWidth = 480;
+            MinHeight = 520;
+            WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            Background = new SolidColorBrush(Color.FromRgb(13, 17, 23));
+            FontFamily = new FontFamily("Segoe UI");
+
+            BuildIdleView();
+            BuildScanningView();
+            BuildResultsView();
+            BuildPrivacyView();
+
+            // The four views overlap in one grid and only one is visible at a time; the results
+            // view has no scrolling of its own, so the ScrollViewer around them provides it.
+            var viewHost = new Grid { Margin = new Thickness(16, 14, 16, 14) };
+            viewHost.Children.Add(_viewIdle);
+            viewHost.Children.Add(_viewScanning);
+            viewHost.Children.Add(_viewResults);
+            viewHost.Children.Add(_viewPrivacy);
+            var scroller = new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = viewHost };
+
+            var root = new DockPanel();
+            UIElement header = CreateHeader();
+            DockPanel.SetDock(header, Dock.Top);
+            root.Children.Add(header);
+            UIElement footer = CreateStatusFooter();
+            DockPanel.SetDock(footer, Dock.Bottom);
+            root.Children.Add(footer);
+            // The last child fills what the header and footer leave.
+            root.Children.Add(scroller);
+            Content = root;
+
+            SwitchTab(true);
+        }
+
         // ==========================================================
         // 1. SCAN RESULTS PANEL
         // ==========================================================
@@ -298,9 +406,9 @@ namespace JalteRo
             };
             btnRescan.MouseEnter += (s, e) => { btnRescan.Background = _bgSubtleHover; };
             btnRescan.MouseLeave += (s, e) => { btnRescan.Background = _bgSubtle; };
-            // Rescan calls StartScan straight from the results view, so StartScan has to cope with
-            // the results already on screen from the last scan.
-            btnRescan.MouseLeftButtonDown += (s, e) => { StartScan(); };
+            // Rescan calls BtnStart_Click straight from the results view, so BtnStart_Click has to
+            // cope with the results already on screen from the last scan.
+            btnRescan.MouseLeftButtonDown += (s, e) => { BtnStart_Click(s, e); };
 
             var btnRescanStack = new StackPanel
             {
@@ -442,6 +550,124 @@ namespace JalteRo
 
             stack.Children.Add(comparisonGrid);
             _viewPrivacy.Children.Add(stack);
+        }
+
+        // ==========================================================
+        // 3. HEADER, IDLE AND SCANNING VIEWS
+        // ==========================================================
+        private UIElement CreateHeader()
+        {
+            var header = new Border
+            {
+                Background = _bgCard, BorderBrush = _borderLine, BorderThickness = new Thickness(0, 0, 0, 1),
+                Padding = new Thickness(16, 10, 16, 10)
+            };
+            var grid = new Grid();
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+
+            var title = new TextBlock { Text = "Hardware Diagnosis", FontSize = 14, FontWeight = FontWeights.Bold, Foreground = _textPrimary, VerticalAlignment = VerticalAlignment.Center };
+            grid.Children.Add(title);
+            Grid.SetColumn(title, 0);
+
+            var tabs = new StackPanel { Orientation = Orientation.Horizontal };
+            _btnTabScanText = new TextBlock { Text = "Scan", FontSize = 12 };
+            _btnTabScanBorder = CreateTab(_btnTabScanText);
+            // Like the other buttons, a tab switches on mouse down; SwitchTab sets its colours.
+            _btnTabScanBorder.MouseLeftButtonDown += (s, e) => { SwitchTab(true); };
+            _btnTabPrivacyText = new TextBlock { Text = "Privacy", FontSize = 12 };
+            _btnTabPrivacyBorder = CreateTab(_btnTabPrivacyText);
+            _btnTabPrivacyBorder.MouseLeftButtonDown += (s, e) => { SwitchTab(false); };
+            tabs.Children.Add(_btnTabScanBorder);
+            tabs.Children.Add(_btnTabPrivacyBorder);
+            grid.Children.Add(tabs);
+            Grid.SetColumn(tabs, 1);
+
+            header.Child = grid;
+            return header;
+        }
+
+        private Border CreateTab(TextBlock label)
+        {
+            return new Border
+            {
+                CornerRadius = new CornerRadius(8), Padding = new Thickness(12, 5, 12, 5),
+                Margin = new Thickness(4, 0, 0, 0), Cursor = Cursors.Hand, Child = label
+            };
+        }
+
+        private void BuildIdleView()
+        {
+            // Idle is the first view on the scan tab and the only one visible at start.
+            _viewIdle = new Grid();
+            var stack = new StackPanel { Margin = new Thickness(0, 40, 0, 0) };
+            stack.Children.Add(new TextBlock { Text = "Local Hardware Diagnosis", FontSize = 18, FontWeight = FontWeights.Bold, Foreground = _textPrimary, HorizontalAlignment = HorizontalAlignment.Center });
+            stack.Children.Add(new TextBlock
+            {
+                Text = "Reads WMI, the Windows Event Log and SMART health to check CPU, GPU, RAM, disks and recent crashes. Nothing leaves this computer.",
+                FontSize = 12, Foreground = _textSecondary, TextWrapping = TextWrapping.Wrap, TextAlignment = TextAlignment.Center,
+                Margin = new Thickness(20, 8, 20, 24)
+            });
+
+            var btnStart = new Border
+            {
+                Height = 46, Width = 240, Background = _accentBtn, CornerRadius = new CornerRadius(11),
+                Cursor = Cursors.Hand, HorizontalAlignment = HorizontalAlignment.Center
+            };
+            btnStart.Child = new TextBlock
+            {
+                Text = "Start Hardware Scan", FontSize = 13, FontWeight = FontWeights.SemiBold, Foreground = Brushes.White,
+                HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center
+            };
+            btnStart.MouseEnter += (s, e) => { btnStart.Background = _accentBtnHover; };
+            btnStart.MouseLeave += (s, e) => { btnStart.Background = _accentBtn; };
+            btnStart.MouseLeftButtonDown += BtnStart_Click;
+            stack.Children.Add(btnStart);
+
+            _viewIdle.Children.Add(stack);
+        }
+
+        private void BuildScanningView()
+        {
+            // Shown by BtnStart_Click while a scan runs; ReportProgress and AppendLog write here.
+            _viewScanning = new Grid { Visibility = Visibility.Collapsed };
+            var stack = new StackPanel();
+
+            var statusRow = new Grid { Margin = new Thickness(0, 0, 0, 6) };
+            statusRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            statusRow.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            _scanStatusText = new TextBlock { Text = "Starting local system scan...", FontSize = 12, Foreground = _textPrimary, TextTrimming = TextTrimming.CharacterEllipsis };
+            _scanPctText = new TextBlock { Text = "0%", FontSize = 12, FontWeight = FontWeights.Bold, Foreground = _accent, Margin = new Thickness(8, 0, 0, 0) };
+            statusRow.Children.Add(_scanStatusText);
+            Grid.SetColumn(_scanStatusText, 0);
+            statusRow.Children.Add(_scanPctText);
+            Grid.SetColumn(_scanPctText, 1);
+            stack.Children.Add(statusRow);
+
+            _scanProgressBar = new ProgressBar
+            {
+                Minimum = 0, Maximum = 100, Height = 8, Foreground = _accent, Background = _bgSubtle,
+                BorderThickness = new Thickness(0), Margin = new Thickness(0, 0, 0, 14)
+            };
+            stack.Children.Add(_scanProgressBar);
+
+            _logTerminal = new TextBox
+            {
+                Background = new SolidColorBrush(Color.FromRgb(3, 7, 18)),
+                Foreground = _textSecondary,
+                BorderBrush = _borderLine,
+                BorderThickness = new Thickness(1),
+                IsReadOnly = true,
+                TextWrapping = TextWrapping.Wrap,
+                FontFamily = new FontFamily("Consolas, SF Mono, monospace"),
+                FontSize = 10.5,
+                Height = 420,
+                Padding = new Thickness(6),
+                VerticalScrollBarVisibility = ScrollBarVisibility.Auto
+            };
+            stack.Children.Add(_logTerminal);
+
+            _viewScanning.Children.Add(stack);
         }
     }
 }
