@@ -75,11 +75,15 @@ namespace JalteRo
                 _btnTabPrivacyText.Foreground = _textSecondary;
                 _btnTabPrivacyText.FontWeight = FontWeights.Medium;
 
-                _viewPrivacy.Visibility = Visibility.Collapsed;
-                // Idle is shown only when neither a scan nor its results are already on screen, so
-                // returning to the scan tab restores whatever state it was in.
-                if (_viewResults.Visibility != Visibility.Visible && _viewScanning.Visibility != Visibility.Visible)
-                    _viewIdle.Visibility = Visibility.Visible;
+                // Only a return from Privacy changes the view, since a click on the open scan tab
+                // keeps what it shows. The return restores whatever state the scan tab was in: the
+                // scanning view while a scan runs, the results once a scan has given them, else idle.
+                if (_viewPrivacy.Visibility == Visibility.Visible)
+                {
+                    _viewPrivacy.Visibility = Visibility.Collapsed;
+                    Grid scanTabView = _isScanning ? _viewScanning : _latestReport != null ? _viewResults : _viewIdle;
+                    scanTabView.Visibility = Visibility.Visible;
+                }
             }
             else
             {
@@ -91,8 +95,8 @@ namespace JalteRo
                 _btnTabScanText.Foreground = _textSecondary;
                 _btnTabScanText.FontWeight = FontWeights.Medium;
 
-                // All three scan-tab views are hidden, so the scan view state is decided again by
-                // the check above when switching back.
+                // All three scan-tab views are hidden, so the scan view state is decided again from
+                // _isScanning and _latestReport when switching back.
                 _viewIdle.Visibility = Visibility.Collapsed;
                 _viewScanning.Visibility = Visibility.Collapsed;
                 _viewResults.Visibility = Visibility.Collapsed;

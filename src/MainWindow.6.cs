@@ -169,7 +169,10 @@ namespace JalteRo
                 await Task.Delay(350);
                 PopulateResults(report);
                 _viewScanning.Visibility = Visibility.Collapsed;
-                _viewResults.Visibility = Visibility.Visible;
+                // An open Privacy tab stays alone on screen; SwitchTab shows these results on the
+                // way back to the scan tab.
+                if (_viewPrivacy.Visibility != Visibility.Visible)
+                    _viewResults.Visibility = Visibility.Visible;
             }
             catch (Exception ex)
             {

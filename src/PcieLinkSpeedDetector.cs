@@ -25,8 +25,8 @@ namespace JalteRo
         private static readonly Guid _pciDevicePropertyFmtid = new Guid("3ab22e31-8264-4b4e-9af5-a8d2d8e33e62");
         private const uint DIGCF_PRESENT = 0x2;
         private const uint DEVPROP_TYPE_UINT32 = 0x7;
-        private const uint PidMaxLinkSpeed = 7;
-        private const uint PidMaxLinkWidth = 8;
+        private const uint PidMaxLinkSpeed = 11;
+        private const uint PidMaxLinkWidth = 12;
         private const uint PidCurrentLinkSpeed = 9;
         private const uint PidCurrentLinkWidth = 10;
 
