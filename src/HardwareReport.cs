@@ -304,7 +304,7 @@ namespace JalteRo
             }
 
             if (hasWhea) { score -= 40; PrisanoDeductions.Add("-40: " + WheaCount + " WHEA machine check events (Event 18/19/47). CPU bus, cache or PCIe parity fault."); }
-            if (memDiagFail) { score -= 35; PrisanoDeductions.Add("-35: Windows Memory Diagnostic failure (Event 1201). Defective RAM stick."); }
+            if (memDiagFail) { score -= 35; PrisanoDeductions.Add("-35: Windows Memory Diagnostic failure (Event 1102/1202). Defective RAM stick."); }
             if (ssdDeath) { score -= 35; PrisanoDeductions.Add("-35: SSD severe wear or predictive failure. Drive reported read-only or SMART wear >= 95%."); }
             if (fatalKp41) { score -= 30; PrisanoDeductions.Add("-30: Kernel-Power 41 bugcheck " + KernelPowerStopCode + ". Power, memory or storage hardware fault."); }
             // Bad-block retries are not deducted when an SSD-death disk exists, so a dying drive

@@ -156,8 +156,9 @@ namespace JalteRo
             try
             {
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Manufacturer, Product FROM Win32_BaseBoard"))
+                using (ManagementObjectCollection objCol = WmiGet(searcher))
                 {
-                    foreach (ManagementObject obj in WmiGet(searcher))
+                    foreach (ManagementObject obj in objCol)
                     {
                         if (obj["Manufacturer"] != null) report.BoardManufacturer = obj["Manufacturer"].ToString().Trim();
                         if (obj["Product"] != null) report.BoardProduct = obj["Product"].ToString().Trim();
@@ -174,8 +175,9 @@ namespace JalteRo
                     report.BoardProduct.IndexOf("Default", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Manufacturer, Model FROM Win32_ComputerSystem"))
+                    using (ManagementObjectCollection objCol = WmiGet(searcher))
                     {
-                        foreach (ManagementObject obj in WmiGet(searcher))
+                        foreach (ManagementObject obj in objCol)
                         {
                             string manuf = obj["Manufacturer"] != null ? obj["Manufacturer"].ToString().Trim() : "";
                             string model = obj["Model"] != null ? obj["Model"].ToString().Trim() : "";
@@ -204,9 +206,10 @@ namespace JalteRo
 
             try
             {
-                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT SMBIOSBIOSVersion, ReleaseDate FROM Win32_BIOS"))
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT SMBIOSBIOSVersion, BIOSVersion, ReleaseDate FROM Win32_BIOS"))
+                using (ManagementObjectCollection objCol = WmiGet(searcher))
                 {
-                    foreach (ManagementObject obj in WmiGet(searcher))
+                    foreach (ManagementObject obj in objCol)
                     {
                         if (obj["SMBIOSBIOSVersion"] != null)
                         {
@@ -243,8 +246,9 @@ namespace JalteRo
                 bool isUefi = false;
                 // Any partition whose Type mentions EFI or GPT is taken as evidence of UEFI boot.
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_DiskPartition WHERE Type LIKE '%EFI%' OR Type LIKE '%GPT%'"))
+                using (ManagementObjectCollection objCol = WmiGet(searcher))
                 {
-                    foreach (ManagementObject obj in WmiGet(searcher))
+                    foreach (ManagementObject obj in objCol)
                     {
                         isUefi = true;
                         break;
@@ -258,10 +262,10 @@ namespace JalteRo
                         string sysDrive = Environment.GetEnvironmentVariable("SystemDrive");
                         if (!string.IsNullOrEmpty(sysDrive))
                         {
-                            string efiDir = System.IO.Path.Combine(sysDrive, "EFI");
-                            // Checks fixed paths on drive C:. The efiDir value computed from
-                            // SystemDrive is not used in this check.
-                            isUefi = Directory.Exists(@"C:\Windows\Boot\EFI") || Directory.Exists(@"C:\EFI");
+                            // The root separator keeps "C:" from combining into the relative
+                            // path "C:EFI". Windows\Boot\EFI is not checked: every install has it.
+                            string efiDir = System.IO.Path.Combine(sysDrive + @"\", "EFI");
+                            isUefi = Directory.Exists(efiDir);
                         }
                     }
                     catch { }
@@ -459,8 +463,9 @@ namespace JalteRo
                 string bestGpuStatus = "";
 
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Name, DriverVersion, VideoProcessor, CurrentHorizontalResolution, CurrentVerticalResolution, CurrentRefreshRate, Status FROM Win32_VideoController"))
+                using (ManagementObjectCollection objCol = WmiGet(searcher))
                 {
-                    foreach (ManagementObject obj in WmiGet(searcher))
+                    foreach (ManagementObject obj in objCol)
                     {
                         string gpuName = obj["Name"] != null ? obj["Name"].ToString().Trim() : "Display Adapter";
                         string gpuDriver = obj["DriverVersion"] != null ? obj["DriverVersion"].ToString().Trim() : "";
@@ -905,9 +910,9 @@ namespace JalteRo
                 }
 
                 report.BadBlockTotal = diskEventCount;
-                // If events exist but none named a device, a fixed Harddisk1 path is shown.
+                // If events exist but none named a device, the device is shown as unknown.
                 report.BadBlockTargetDevice = !string.IsNullOrEmpty(targetDevice) ? targetDevice :
-                                              (diskEventCount > 0 ? "\\Device\\Harddisk1" : "None");
+                                              (diskEventCount > 0 ? "Unknown Device" : "None");
 
                 foreach (KeyValuePair<int, int> kvp in nativeErrorsMap)
                 {
@@ -917,9 +922,9 @@ namespace JalteRo
                     }
                 }
 
-                // Overwrites the SMART-based StorageDetail, including a critical SMART message,
-                // whenever any disk events exist.
-                if (report.BadBlockTotal > 0)
+                // Overwrites the SMART-based StorageDetail whenever any disk events exist, except
+                // a critical SMART message, which stays the more severe verdict.
+                if (report.BadBlockTotal > 0 && report.StorageDetail != "SMART FAILURE DETECTED | Critical")
                 {
                     report.StorageDetail = string.Format("{0:N0} Read Retries | Maintenance", report.BadBlockTotal);
                 }
@@ -1078,8 +1083,9 @@ namespace JalteRo
             try
             {
                 using (ManagementObjectSearcher osSearcher = new ManagementObjectSearcher("SELECT Caption, BuildNumber, OSArchitecture FROM Win32_OperatingSystem"))
+                using (ManagementObjectCollection osCol = WmiGet(osSearcher))
                 {
-                    foreach (ManagementObject obj in WmiGet(osSearcher))
+                    foreach (ManagementObject obj in osCol)
                     {
                         string cap = obj["Caption"] != null ? obj["Caption"].ToString() : "Windows";
                         string build = obj["BuildNumber"] != null ? obj["BuildNumber"].ToString() : "10.0";
@@ -1154,8 +1160,9 @@ namespace JalteRo
             try
             {
                 using (ManagementObjectSearcher enclSearcher = new ManagementObjectSearcher("SELECT ChassisTypes FROM Win32_SystemEnclosure"))
+                using (ManagementObjectCollection enclCol = WmiGet(enclSearcher))
                 {
-                    foreach (ManagementObject obj in WmiGet(enclSearcher))
+                    foreach (ManagementObject obj in enclCol)
                     {
                         if (obj["ChassisTypes"] == null) break;
                         // ChassisTypes is usually a ushort[]. Other array element types are
@@ -1191,8 +1198,9 @@ namespace JalteRo
             try
             {
                 using (ManagementObjectSearcher batSearcher = new ManagementObjectSearcher("SELECT EstimatedChargeRemaining, BatteryStatus FROM Win32_Battery"))
+                using (ManagementObjectCollection batCol = WmiGet(batSearcher))
                 {
-                    foreach (ManagementObject obj in WmiGet(batSearcher))
+                    foreach (ManagementObject obj in batCol)
                     {
                         // Any Win32_Battery instance sets HasBattery. The wear check in section
                         // [11] runs only when this is set.
@@ -1417,10 +1425,11 @@ namespace JalteRo
             try
             {
                 using (ManagementObjectSearcher relSearcher = new ManagementObjectSearcher("SELECT SystemStabilityIndex, TimeGenerated FROM Win32_ReliabilityStabilityMetrics"))
+                using (ManagementObjectCollection relCol = WmiGet(relSearcher))
                 {
                     double latestIndex = -1.0;
                     DateTime latestTime = DateTime.MinValue;
-                    foreach (ManagementObject obj in WmiGet(relSearcher))
+                    foreach (ManagementObject obj in relCol)
                     {
                         if (obj["SystemStabilityIndex"] != null)
                         {
@@ -1493,8 +1502,9 @@ namespace JalteRo
                 // Codes 22 (disabled) and 24 (not present) are excluded, because neither is a
                 // fault. Only the first 10 devices are reported.
                 using (ManagementObjectSearcher pnpSearcher = new ManagementObjectSearcher("SELECT Name, ConfigManagerErrorCode, DeviceID FROM Win32_PnPEntity WHERE ConfigManagerErrorCode <> 0 AND ConfigManagerErrorCode <> 22 AND ConfigManagerErrorCode <> 24"))
+                using (ManagementObjectCollection pnpCol = WmiGet(pnpSearcher))
                 {
-                    foreach (ManagementObject obj in WmiGet(pnpSearcher))
+                    foreach (ManagementObject obj in pnpCol)
                     {
                         string devName = obj["Name"] != null ? obj["Name"].ToString().Trim() : "Unknown Device";
                         int errCode = obj["ConfigManagerErrorCode"] != null ? Convert.ToInt32(obj["ConfigManagerErrorCode"]) : 0;
@@ -1516,7 +1526,7 @@ namespace JalteRo
             // Hardware memory diagnostic state lookup
             try
             {
-                string memXpath = "*[System[Provider[@Name='Microsoft-Windows-MemoryDiagnostics-Results'] and (EventID=1101 or EventID=1201)]]";
+                string memXpath = "*[System[Provider[@Name='Microsoft-Windows-MemoryDiagnostics-Results'] and (EventID=1101 or EventID=1102 or EventID=1201 or EventID=1202)]]";
                 EventLogQuery memQuery = new EventLogQuery("System", PathType.LogName, memXpath);
                 memQuery.ReverseDirection = true;
 
@@ -1528,9 +1538,9 @@ namespace JalteRo
                         try
                         {
                             report.MemDiagRan = true;
-                            // Only the newest result is read. Event 1201 means the diagnostic
-                            // found errors; 1101 means a clean pass.
-                            report.MemDiagFailed = (rec.Id == 1201);
+                            // Only the newest result is read. Events 1102 and 1202 mean the
+                            // diagnostic found errors; 1101 and 1201 mean a clean pass.
+                            report.MemDiagFailed = (rec.Id == 1102 || rec.Id == 1202);
                             if (rec.TimeCreated != null) report.MemDiagLatestTime = rec.TimeCreated.Value;
                         }
                         finally { rec.Dispose(); }
@@ -1641,8 +1651,9 @@ namespace JalteRo
             try
             {
                 using (ManagementObjectSearcher svcSearcher = new ManagementObjectSearcher("SELECT Name, DisplayName FROM Win32_Service WHERE StartMode = 'Auto' AND State <> 'Running'"))
+                using (ManagementObjectCollection svcCol = WmiGet(svcSearcher))
                 {
-                    foreach (ManagementObject obj in WmiGet(svcSearcher))
+                    foreach (ManagementObject obj in svcCol)
                     {
                         string name = obj["Name"] != null ? obj["Name"].ToString() : "";
                         string display = obj["DisplayName"] != null ? obj["DisplayName"].ToString() : name;
@@ -1678,8 +1689,9 @@ namespace JalteRo
                 tpmMs.Options.Timeout = _wmiTimeout;
                 tpmMs.Connect();
                 using (ManagementObjectSearcher tpmSearcher = new ManagementObjectSearcher(tpmMs, new ObjectQuery("SELECT IsActivated_InitialValue, IsEnabled_InitialValue, SpecVersion FROM Win32_Tpm")))
+                using (ManagementObjectCollection tpmCol = WmiGet(tpmSearcher))
                 {
-                    foreach (ManagementObject obj in WmiGet(tpmSearcher))
+                    foreach (ManagementObject obj in tpmCol)
                     {
                         string spec = obj["SpecVersion"] != null ? obj["SpecVersion"].ToString() : "2.0";
                         bool enabled = obj["IsEnabled_InitialValue"] != null && Convert.ToBoolean(obj["IsEnabled_InitialValue"]);
@@ -1718,8 +1730,9 @@ namespace JalteRo
                 // Queries drive C: only, not the SystemDrive value used elsewhere in this scan. If
                 // no row matches, BitLockerStatus is left unset.
                 using (ManagementObjectSearcher blSearcher = new ManagementObjectSearcher(blMs, new ObjectQuery("SELECT DriveLetter, ProtectionStatus FROM Win32_EncryptableVolume WHERE DriveLetter = 'C:'")))
+                using (ManagementObjectCollection blCol = WmiGet(blSearcher))
                 {
-                    foreach (ManagementObject obj in WmiGet(blSearcher))
+                    foreach (ManagementObject obj in blCol)
                     {
                         uint prot = obj["ProtectionStatus"] != null ? Convert.ToUInt32(obj["ProtectionStatus"]) : 0;
                         report.BitLockerStatus = (prot == 1) ? "BitLocker Protected" : "BitLocker Off";
@@ -1787,22 +1800,25 @@ namespace JalteRo
                     int cycleCount = 0;
 
                     using (ManagementObjectSearcher designedSearcher = new ManagementObjectSearcher(batStatMs, new ObjectQuery("SELECT DesignedCapacity FROM BatteryStaticData")))
+                    using (ManagementObjectCollection designedCol = WmiGet(designedSearcher))
                     {
-                        foreach (ManagementObject obj in WmiGet(designedSearcher))
+                        foreach (ManagementObject obj in designedCol)
                         {
                             if (obj["DesignedCapacity"] != null) { designedCap = Convert.ToInt32(obj["DesignedCapacity"]); break; }
                         }
                     }
                     using (ManagementObjectSearcher fullSearcher = new ManagementObjectSearcher(batStatMs, new ObjectQuery("SELECT FullChargedCapacity FROM BatteryFullChargedCapacity")))
+                    using (ManagementObjectCollection fullCol = WmiGet(fullSearcher))
                     {
-                        foreach (ManagementObject obj in WmiGet(fullSearcher))
+                        foreach (ManagementObject obj in fullCol)
                         {
                             if (obj["FullChargedCapacity"] != null) { fullCap = Convert.ToInt32(obj["FullChargedCapacity"]); break; }
                         }
                     }
                     using (ManagementObjectSearcher cycleSearcher = new ManagementObjectSearcher(batStatMs, new ObjectQuery("SELECT CycleCount FROM BatteryCycleCount")))
+                    using (ManagementObjectCollection cycleCol = WmiGet(cycleSearcher))
                     {
-                        foreach (ManagementObject obj in WmiGet(cycleSearcher))
+                        foreach (ManagementObject obj in cycleCol)
                         {
                             if (obj["CycleCount"] != null) { cycleCount = Convert.ToInt32(obj["CycleCount"]); break; }
                         }
